@@ -142,7 +142,7 @@ namespace Android.Content
         // The selection is "column=? AND column=?", matched against selectionArgs in order.
         public Database.ICursor? Query(Net.Uri uri, string[]? projection, string? selection, string[]? selectionArgs, string? sortOrder)
         {
-            var wanted = selection!.Split(" AND ").Select((term, i) => (column: term.Split('=')[0], value: selectionArgs![i]));
+            var wanted = selection!.Split(" AND ").Select((term, i) => (column: term.Split('=')[0], value: selectionArgs![i])).ToArray();
             var downloads = Path.Combine(Storage, OS.Environment.DirectoryDownloads);
             var found = new List<Dictionary<string, object>>();
             foreach (var path in Directory.Exists(downloads) ? Directory.EnumerateFiles(downloads, "*", SearchOption.AllDirectories) : [])
