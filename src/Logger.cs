@@ -82,7 +82,7 @@ public static class Logger
         if (_ctx == null) return false;
         if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
             return FindExistingDownloadsItem(_dlTodayDisplayName) != null;
-        var p = GetCurrentLogPath(); return System.IO.File.Exists(p);
+        return System.IO.File.Exists(GetCurrentLogPath());
     }
 
     // ===================== Core write =====================
